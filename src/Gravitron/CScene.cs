@@ -1,0 +1,39 @@
+namespace Gravitron
+{
+    using Microsoft.Xna.Framework;
+    using Microsoft.Xna.Framework.Audio;
+    using Microsoft.Xna.Framework.Content;
+    using Microsoft.Xna.Framework.GamerServices;
+    using Microsoft.Xna.Framework.Graphics;
+    using Microsoft.Xna.Framework.Input;
+    using Microsoft.Xna.Framework.Media;
+
+    public enum GameState
+    {
+        Menu,
+        Game,
+        Pause,
+        Intro,
+        Intro1,
+        Intro2
+    }
+
+    public enum MenuType
+    {
+        ExitNew,
+        ChoosePlayer,
+        ChooseLevel,
+        HallOfFame,
+        EnterHallOfFame,
+        Options,
+        Info
+    }
+
+    public enum InGameState
+    {
+        Game,
+        GameOver,
+        ExplodeGraviton,
+        Pause,
+    }
+}
