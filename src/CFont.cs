@@ -229,10 +229,10 @@ namespace Gravitron
             }
 
             //load fonts:
-            _font40 = new FontInfo(_content, "Media\\Fonts\\kosmos40.fnt");
-            _font60 = new FontInfo(_content, "Media\\Fonts\\kosmos60.fnt");
-            _font80 = new FontInfo(_content, "Media\\Fonts\\kosmos80.fnt");
-            _font120 = new FontInfo(_content, "Media\\Fonts\\kosmos120.fnt");
+            _font40 = new FontInfo(_content, "Media/Fonts/kosmos40.fnt");
+            _font60 = new FontInfo(_content, "Media/Fonts/kosmos60.fnt");
+            _font80 = new FontInfo(_content, "Media/Fonts/kosmos80.fnt");
+            _font120 = new FontInfo(_content, "Media/Fonts/kosmos120.fnt");
         }
 
         public void Dispose()
@@ -315,7 +315,7 @@ namespace Gravitron
 
                 int index = (int)digits[i];
 
-                if (index < fontRef._asciiMax)
+                if (index <= fontRef._asciiMax)
                 {
                     Vector2 p;
                     p.X = xx + fontRef._car[index].xoffset;
@@ -350,7 +350,7 @@ namespace Gravitron
             {
                 int index = (int)digits[i];
 
-                if (index < fontRef._asciiMax)
+                if (index <= fontRef._asciiMax)
                 {
                     Vector2 p;
                     p.X = x + fontRef._car[index].xoffset;

@@ -193,7 +193,7 @@ namespace Gravitron
             _rsc = rsc;
             if (_rsc.Length > 0)
                 RessourceManager.AddModel(_rsc);
-            RessourceManager.AddModel("media\\Models\\BSphere");
+            RessourceManager.AddModel("Media\\Models\\BSphere");
         }
 
         public void DrawBSphere(BoundingSphere bSphere, GraphicsDeviceManager gDevice, CScene scene)
@@ -299,7 +299,7 @@ namespace Gravitron
              }
 
             // bsphere representation
-            RessourceManager.GetModel("media\\Models\\BSphere", ref _modelBSphere);
+            RessourceManager.GetModel("Media\\Models\\BSphere", ref _modelBSphere);
         }
 
         // bounce

@@ -10,15 +10,6 @@ using Microsoft.Xna.Framework.Input;
 
 namespace Gravitron
 {
-    /// <summary>
-    /// describe the game state
-    /// </summary>
-    public enum InGameState
-    {
-        Game,
-        GameOver,
-        ExplodeGraviton
-    }
     public class CScene : CObject
     {
 
@@ -201,6 +192,12 @@ namespace Gravitron
         /// </summary>
         /// <returns>array of players</returns>
         public ArrayList Players() { return _players; }
+
+        /// <summary>
+        /// returns all the objects but players and cameras
+        /// </summary>
+        /// <returns>array of objects</returns>
+        public ArrayList Objects() { return _objects; }
 
 
         /// <summary>

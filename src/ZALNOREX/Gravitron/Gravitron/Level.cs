@@ -33,7 +33,7 @@ namespace Gravitron
         /// <returns></returns>
         static public bool GetLevelList(ref System.Collections.ArrayList levelList )
         {
-            string strLibPath = "Media\\LEVEL\\";
+            string strLibPath = "Media/LEVEL/";
             string[] Dirs = Directory.GetDirectories(strLibPath);
             string nullstr = "";
             foreach (string strD in Dirs)
@@ -43,7 +43,7 @@ namespace Gravitron
 
             foreach (string strD in Dirs)
             {
-                int x = strD.LastIndexOf('\\');
+                int x = strD.LastIndexOf('/');
                 string nameOnly = strD.Substring(x + 1, strD.Length - x - 1);
 
                 // isole le 1 et "level 1"
@@ -63,7 +63,7 @@ namespace Gravitron
         /// <returns></returns>
         static public int GetNbLevel()
         {
-            string strLibPath = "Media\\LEVEL\\";
+            string strLibPath = "Media/LEVEL/";
             string[] Dirs = Directory.GetDirectories(strLibPath);
 
             return Dirs.Length;
@@ -77,12 +77,12 @@ namespace Gravitron
         /// <returns></returns>
         static private string GetFolderFullName(int levelNumber)
         {
-            string strLibPath = "Media\\LEVEL\\";
+            string strLibPath = "Media/LEVEL/";
             string[] Dirs = Directory.GetDirectories(strLibPath);
 
             foreach (string strD in Dirs)
             {
-                int x = strD.LastIndexOf('\\');
+                int x = strD.LastIndexOf('/');
                 string nameOnly = strD.Substring(x + 1, strD.Length - x - 1);
 
                 // isole le 1 et "level 1"
@@ -502,7 +502,7 @@ namespace Gravitron
             myScene.LevelGameTime = levelTime;
 
 
-            CHeightmap hMap = new CHeightmap(strLevelFolder + ("\\hm.hm"), strLevelFolder + "\\hm");
+            CHeightmap hMap = new CHeightmap(strLevelFolder + ("/hm.hm"), strLevelFolder + "\\hm");
             myScene.AddObject(hMap);
             myScene.Sol = hMap;
 
@@ -557,7 +557,7 @@ namespace Gravitron
 
             // LOAD USER DATA
             if (LoadDataFromXml(myScene, string.Concat(
-                strLevelFolder, "\\data.xsc"), graphicsManager,
+                strLevelFolder, "/data.xsc"), graphicsManager,
                                 player1, player2, player3, player4))
             {
                 return true;
@@ -578,6 +578,13 @@ namespace Gravitron
                 myCam.SetCamActive(myScene);
                 myScene.AddObject(myCam);
             }
+
+            //DEFAULT LIGHT
+            CLight light = new CLight();
+            Vector3 vec = new Vector3(0.075590365f, -0.23656619f, 0.9686706f);
+            vec.Normalize();
+            light.Dir = vec;
+            myScene.AddObject(light);
 
             // addind atoms at random positions
             Random rand = new Random(18);
@@ -620,7 +627,7 @@ namespace Gravitron
 
             myScene.AddObject(light);
 
-            CHeightmap hMap = new CHeightmap("Media\\LEVEL\\hm.hm", strLevelFolder + "\\hm");
+            CHeightmap hMap = new CHeightmap("Media/LEVEL/hm.hm", strLevelFolder + "\\hm");
             myScene.AddObject(hMap);
             myScene.Sol = hMap;
 
