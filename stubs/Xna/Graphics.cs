@@ -93,6 +93,8 @@ namespace Microsoft.Xna.Framework.Graphics
             if (BackBufferGraphics != null) BackBufferGraphics.Dispose();
             BackBuffer = new Bitmap(width, height, PixelFormat.Format32bppPArgb);
             BackBufferGraphics = System.Drawing.Graphics.FromImage(BackBuffer);
+            BackBufferGraphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor;
+            BackBufferGraphics.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.Half;
         }
 
         public PresentationParameters PresentationParameters { get { return _presentation; } }
