@@ -199,7 +199,7 @@ namespace Gravitron
         }
 
         /// <summary>
-        /// steer toward the nearest free atom that is not of the player's colour
+        /// steer toward the nearest atom that is not of the player's colour and that it does not hold yet
         /// </summary>
         private void Steer(CScene scene)
         {
@@ -209,7 +209,7 @@ namespace Gravitron
             foreach (CObject o in scene.Objects())
             {
                 CAtom a = o as CAtom;
-                if (a == null || a.Owner != null || a.Type == _playerNumber)
+                if (a == null || a.Owner == _graviton || a.Type == _playerNumber)
                     continue;
                 float distance = Vector3.Distance(a.Pos, pos);
                 if (distance < nearest)

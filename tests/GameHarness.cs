@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -31,7 +32,7 @@ namespace Gravitron.Tests
             for (int i = 0; i < count; i++) Tick();
         }
 
-        public void Press(Keys key, int framesAfter = 1)
+        public void Press(Keys key, int framesAfter = 2)
         {
             Keyboard.KeyDown(key);
             Keyboard.KeyUp(key);
@@ -44,5 +45,10 @@ namespace Gravitron.Tests
         }
 
         public bool Exited { get { return ExitRequested; } }
+
+        public CScene Scene
+        {
+            get { return (CScene)typeof(GameGravitron).GetField("myScene", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this); }
+        }
     }
 }
