@@ -877,7 +877,7 @@ namespace Gravitron
                     if (elmI != null)
                     {
                         bool insert = false;
-                        bool add = false;
+                        bool add = (i == nbElm - 1 && val < elmI.val && nbElm < 5);
 
                         if ( i == 0 )
                         {
