@@ -65,7 +65,7 @@ namespace Gravitron.Tests
             game.Frames(30);
             Keyboard.KeyUp(Keys.Up);
             Vector3 moved = game.Player(0).GetGraviton.Pos - start;
-            Assert.True(moved.Z < -10, "the camera looks along -Z: " + moved); // forward for Up
+            Assert.True(moved.Z < -10); // the camera looks along -Z: forward for Up
             Assert.InRange(moved.X, -1, 1);
         }
 

@@ -18,7 +18,7 @@ namespace Microsoft.Xna.Framework.Graphics
     }
 
     public enum DeviceType { Hardware }
-    public enum ShaderProfile { PS_1_1, PS_1_4, PS_2_0, PS_3_0 }
+    public enum ShaderProfile { PS_1_1, PS_2_0 }
     public enum SurfaceFormat { Single }
     public enum PrimitiveType { PointList, TriangleList }
     public enum Blend { One, BlendFactor }

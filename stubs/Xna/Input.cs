@@ -7,7 +7,7 @@ namespace Microsoft.Xna.Framework.Input
     /// <summary>The keys the game reads, with the Windows virtual-key values.</summary>
     public enum Keys
     {
-        None = 0, Back = 8, Enter = 13, Escape = 27, Left = 37, Up = 38, Right = 39, Down = 40,
+        Back = 8, Enter = 13, Escape = 27, Left = 37, Up = 38, Right = 39, Down = 40,
         A = 65, L = 76, M = 77, P = 80, Q = 81, F4 = 115, LeftAlt = 164, RightAlt = 165
     }
 

@@ -22,7 +22,6 @@ namespace Microsoft.Xna.Framework
 
         public static Vector2 Zero { get { return new Vector2(); } }
 
-        public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.X + b.X, a.Y + b.Y); }
         public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.X - b.X, a.Y - b.Y); }
         public static Vector2 operator /(Vector2 a, float d) { return new Vector2(a.X / d, a.Y / d); }
     }
@@ -76,7 +75,6 @@ namespace Microsoft.Xna.Framework
         public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
         public override bool Equals(object obj) { return obj is Vector3 && this == (Vector3)obj; }
         public override int GetHashCode() { return X.GetHashCode() ^ Y.GetHashCode() * 17 ^ Z.GetHashCode() * 31; }
-        public override string ToString() { return "{X:" + X + " Y:" + Y + " Z:" + Z + "}"; }
     }
 
     public struct Vector4
@@ -97,8 +95,6 @@ namespace Microsoft.Xna.Framework
     public struct Rectangle
     {
         public int X, Y, Width, Height;
-
-        public Rectangle(int x, int y, int width, int height) { X = x; Y = y; Width = width; Height = height; }
     }
 
     public struct BoundingSphere
