@@ -77,9 +77,14 @@ namespace Gravitron.Tests
             game.Frames(1);
 
             Assert.Equal(MenuType.HallOfFame, game.MenuState);
-            Assert.Equal(2, Level._HiScore.DataScore.scores.Count);
             Assert.Equal("ALICE", ((Level.Score)Level._HiScore.DataScore.scores[0]).name);
             Assert.Equal(10, ((Level.Score)Level._HiScore.DataScore.scores[1]).val);
+            // one row a score, name at a quarter of the width, 60 pixels a row below a quarter of the height + 60
+            System.Drawing.Bitmap screen = GameGravitron.GraphicsManager.GraphicsDevice.BackBuffer;
+            int x = screen.Width / 4 + 5, y = screen.Height / 4 + 60 + 20;
+            Assert.Equal(System.Drawing.Color.Black.ToArgb(), screen.GetPixel(x, y).ToArgb());
+            Assert.Equal(System.Drawing.Color.Black.ToArgb(), screen.GetPixel(x, y + 60).ToArgb());
+            Assert.Equal(System.Drawing.Color.FromArgb(0, 191, 255).ToArgb(), screen.GetPixel(x, y + 120).ToArgb());
         }
 
         [Fact]
