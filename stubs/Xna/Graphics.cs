@@ -90,7 +90,11 @@ namespace Microsoft.Xna.Framework.Graphics
         {
             _presentation.BackBufferWidth = width;
             _presentation.BackBufferHeight = height;
-            if (BackBufferGraphics != null) BackBufferGraphics.Dispose();
+            if (BackBufferGraphics != null)
+            {
+                BackBufferGraphics.Dispose();
+                BackBuffer.Dispose();
+            }
             BackBuffer = new Bitmap(width, height, PixelFormat.Format32bppPArgb);
             BackBufferGraphics = System.Drawing.Graphics.FromImage(BackBuffer);
             BackBufferGraphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor;
@@ -116,10 +120,7 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public void SetRenderTarget(int index, RenderTarget2D target) { _renderTarget = target; }
 
-        public void DrawUserPrimitives<T>(PrimitiveType primitiveType, T[] vertexData, int vertexOffset, int primitiveCount)
-        {
-            if (vertexOffset + primitiveCount > vertexData.Length) throw new ArgumentOutOfRangeException("primitiveCount");
-        }
+        public void DrawUserPrimitives<T>(PrimitiveType primitiveType, T[] vertexData, int vertexOffset, int primitiveCount) { }
     }
 
     public class Texture { }
@@ -159,15 +160,14 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public class RenderTarget2D
     {
-        readonly int _width, _height;
+        readonly Texture2D _texture;
 
         public RenderTarget2D(GraphicsDevice device, int width, int height, int levels, SurfaceFormat format)
         {
-            _width = width;
-            _height = height;
+            _texture = new Texture2D(new Bitmap(width, height));
         }
 
-        public Texture2D GetTexture() { return new Texture2D(new Bitmap(_width, _height)); }
+        public Texture2D GetTexture() { return _texture; }
     }
 
     public enum VertexElementFormat { Single, Vector2, Vector3 }
@@ -256,13 +256,12 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public class Effect
     {
-        readonly GraphicsDevice _device;
         public readonly EffectCollection<EffectTechnique> Techniques = new EffectCollection<EffectTechnique>(t => t.Name);
         public readonly EffectCollection<EffectParameter> Parameters = new EffectCollection<EffectParameter>(p => p.Name);
 
         public EffectTechnique CurrentTechnique { get; set; }
 
-        protected Effect(GraphicsDevice device) { _device = device; }
+        protected Effect(GraphicsDevice device) { }
 
         static readonly Regex _technique = new Regex(@"^technique\s+(\w+)", RegexOptions.Multiline);
         static readonly Regex _pass = new Regex(@"\bpass\s+(\w+)");
