@@ -137,6 +137,34 @@ namespace Gravitron.Tests
         }
 
         [Fact]
+        public void ZoomAndLightKeysMoveTheCameraAndTheLight()
+        {
+            TestGame game = TestGame.AtMenu();
+            game.Play(1, 0);
+            CCamera camera = game.Scene.ActivCam;
+            float zoom = camera.linkedZoom;
+            Keyboard.KeyDown(Keys.A);
+            game.Frames(5);
+            Keyboard.KeyUp(Keys.A);
+            Assert.Equal(zoom - 5, camera.linkedZoom);
+            Keyboard.KeyDown(Keys.Q);
+            game.Frames(3);
+            Keyboard.KeyUp(Keys.Q);
+            Assert.Equal(zoom - 2, camera.linkedZoom);
+
+            Vector3 dir = game.Scene.ActivLight.Dir;
+            Keyboard.KeyDown(Keys.L);
+            game.Frames(180);
+            Keyboard.KeyUp(Keys.L);
+            Assert.Equal(-dir.X, game.Scene.ActivLight.Dir.X, 3); // half a turn around Y
+            Assert.Equal(dir.Y, game.Scene.ActivLight.Dir.Y, 3);
+            Keyboard.KeyDown(Keys.M);
+            game.Frames(10);
+            Keyboard.KeyUp(Keys.M);
+            Assert.NotEqual(dir.Y, game.Scene.ActivLight.Dir.Y, 3);
+        }
+
+        [Fact]
         public void TwoPlayerGameEndsWithAWinner()
         {
             TestGame game = TestGame.AtMenu();
