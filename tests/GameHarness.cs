@@ -84,9 +84,7 @@ namespace Gravitron.Tests
     {
         public TestScene(GameGravitron game, bool multiPlayer = false) : base(game)
         {
-            string file = Path.GetTempFileName();
-            File.WriteAllBytes(file, new byte[] { 10, 10, 10, 10, 10, 10, 10, 10, 10 });
-            Sol = new CHeightmap(file, "Media/LEVEL/1 ARENA/hm");
+            Sol = Ground(10, 10, 10, 10, 10, 10, 10, 10, 10);
             AddObject(Sol);
             AddObject(new CLight());
             CCamera camera = new CCamera();
@@ -95,6 +93,14 @@ namespace Gravitron.Tests
             AddObject(camera);
             MultiPlayerMode = multiPlayer;
             LevelGameTime = TimeSpan.FromSeconds(50);
+        }
+
+        /// <summary>A ground from a height file of these bytes, with a level's texture.</summary>
+        public static CHeightmap Ground(params byte[] heights)
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllBytes(file, heights);
+            return new CHeightmap(file, "Media/LEVEL/1 ARENA/hm");
         }
 
         public Player AddPlayer(int number, Vector3 position, bool ia = false)

@@ -1,4 +1,3 @@
-using System.IO;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Xunit;
@@ -23,17 +22,10 @@ namespace Gravitron.Tests
             Assert.NotEqual(before, game.Player(1).GetGraviton.Pos);
         }
 
-        static CHeightmap Ground(params byte[] heights)
-        {
-            string file = Path.GetTempFileName();
-            File.WriteAllBytes(file, heights);
-            return new CHeightmap(file, "unused");
-        }
-
         [Fact]
         public void HeightmapGivesInterpolatedHeightsInsideOnly()
         {
-            CHeightmap ground = Ground(0, 0, 0, 0, 10, 0, 0, 0, 0); // 3 x 3 over 256: a peak of 10 in the middle
+            CHeightmap ground = TestScene.Ground(0, 0, 0, 0, 10, 0, 0, 0, 0); // 3 x 3 over 256: a peak of 10 in the middle
             Vector3 pos = new Vector3(7, 7, 7);
 
             Assert.True(ground.GetHeight(new Vector3(128, 99, 128), ref pos));
@@ -53,15 +45,15 @@ namespace Gravitron.Tests
         public void HeightmapNormalLeansDownhillInsideOnly()
         {
             Vector3 normal = Vector3.Zero;
-            Assert.True(Ground(5, 5, 5, 5).GetNormal(new Vector3(100, 0, 100), ref normal));
+            Assert.True(TestScene.Ground(5, 5, 5, 5).GetNormal(new Vector3(100, 0, 100), ref normal));
             Assert.Equal(Vector3.UnitY, normal);
 
-            Assert.True(Ground(0, 64, 0, 64).GetNormal(new Vector3(100, 0, 100), ref normal)); // rising along X
+            Assert.True(TestScene.Ground(0, 64, 0, 64).GetNormal(new Vector3(100, 0, 100), ref normal)); // rising along X
             Assert.Equal(Vector3.Normalize(new Vector3(-64, 256, 0)).X, normal.X, 4);
             Assert.Equal(0f, normal.Z, 4);
 
             normal = Vector3.Zero;
-            Assert.False(Ground(5, 5, 5, 5).GetNormal(new Vector3(300, 0, 100), ref normal));
+            Assert.False(TestScene.Ground(5, 5, 5, 5).GetNormal(new Vector3(300, 0, 100), ref normal));
             Assert.Equal(Vector3.Zero, normal);
         }
 
