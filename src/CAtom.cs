@@ -242,9 +242,9 @@ namespace Gravitron
             if (_owner != null)
             {
                 _angle += 5;
-                if (_angle >= 355)
+                if (_angle >= 360)
                 {
-                    _angle -= 355;
+                    _angle -= 360;
                 }
                 
                 _pos = (Matrix.CreateTranslation(_radius, 0.0f, 0.0f) * Matrix.CreateRotationY(MathHelper.ToRadians(_angle)) * _owner.ltm).Translation;

@@ -136,6 +136,7 @@ namespace Gravitron
                     reader2.ReadToNextSibling("char");
                 }
                 reader2.Close();
+                fstream.Close();
 
             }
         }

@@ -63,6 +63,7 @@ namespace Gravitron
         /// </summary>
         public void ClearShadowMap()
         {
+            if (_shadowTarget != null) _shadowTarget.Dispose();
             _shadowTarget = null;
         }
     }

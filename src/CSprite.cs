@@ -58,8 +58,9 @@ namespace Gravitron
             _staticSpriteList[_nbStaticSprite].position = pos;
             _staticSpriteList[_nbStaticSprite].rotation = rot;
             _staticSpriteList[_nbStaticSprite].draw = true;
-            _staticSpriteList[_nbStaticSprite].scaleFactor = _RandObj.Next(0, 100) / 100.0f;
+            _staticSpriteList[_nbStaticSprite].scaleFactor = _RandObj.Next(0, 100) / 100.0f - 0.5f;
             _staticSpriteList[_nbStaticSprite].scaleFactorInc = 0.01f;
+            _staticSpriteList[_nbStaticSprite].color = Vector3.One;
             _nbStaticSprite++;
             return i;
 

@@ -282,7 +282,8 @@ namespace Gravitron
             _helpBitmap[1] = ContentManager.Load<Texture2D>("Media\\Textures\\help2");
             _helpBitmap[2] = ContentManager.Load<Texture2D>("Media\\Textures\\help3");
             // load batch bitmap
-            _batchBitmap = new SpriteBatch(GraphicsManager.GraphicsDevice);
+            if (_batchBitmap == null)
+                _batchBitmap = new SpriteBatch(GraphicsManager.GraphicsDevice);
         }
 
         /// <summary>
@@ -917,6 +918,7 @@ namespace Gravitron
             font.SetOption(CFont.DrawOption.XCenter_Ratio, false);
             font.Draw(font._font40,(int)_scrollX,GraphicsManager.PreferredBackBufferHeight - 40,_scrollText,Color.Black);
             _scrollX--;
+            if (_scrollX < -font.Size(font._font40, _scrollText).X) _scrollX = _scrollXInit;
             font.End();
             // draw help data
             if (MenuState == MenuType.Info)

@@ -158,7 +158,7 @@ namespace Gravitron
                 if (_ltmNeedCompute)
                 {
                     _ltm = Matrix.CreateTranslation(_pos);
-                    _ltm *= _rot;
+                    _ltm = _rot * _ltm;
                     _ltm = Matrix.CreateScale(_scale) * _ltm;
                 }
                 return _ltm;

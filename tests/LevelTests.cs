@@ -1,7 +1,10 @@
 using System;
 using System.Collections;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -33,6 +36,12 @@ namespace Gravitron.Tests
             Assert.Equal(new[] { false, true, true, true }, scene.Players().Cast<Player>().Select(p => p.Ia));
             Assert.Equal(5, scene.Objects().OfType<CPlane>().Count());
             Assert.Single(scene.Objects().OfType<CPlane>(), p => p.Death);
+            // each wall of the file in its place, facing the arena, and drawn there
+            Assert.Equal(new[] { new Vector3(16, 50, 128), new Vector3(240, 50, 128), new Vector3(128, 50, 16), new Vector3(128, 50, 240) },
+                         scene.Objects().OfType<CPlane>().Where(p => !p.Death).Select(p => p.Pos));
+            Assert.Equal(new[] { Vector3.UnitX, -Vector3.UnitX, Vector3.UnitZ, -Vector3.UnitZ },
+                         scene.Objects().OfType<CPlane>().Where(p => !p.Death).Select(p => p.ltm.Up));
+            Assert.All(scene.Objects().OfType<CPlane>(), p => Assert.Equal(p.Pos, p.GetBSphere().Center));
             Assert.Single(scene.Objects().OfType<CSky>());
             Assert.Equal(Vector3.Normalize(new Vector3(128, -200, 128)).Y, scene.ActivLight.Dir.Y, 4);
 
@@ -45,6 +54,15 @@ namespace Gravitron.Tests
             Assert.Equal(20, scene.Objects().OfType<CAtom>().Count(a => a.Type == -2));
             Assert.Equal(60, scene.Objects().OfType<CAtom>().Count());
             game.Frames(60); // the default set-up runs
+
+            // every water plane of a file in its place
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "<Root>\n<Camera><Pos X='0' Y='0' Z='100'/><PosDir X='0' Y='0' Z='0'/></Camera>" +
+                "<Light><Pos X='0' Y='0' Z='100'/><PosDir X='0' Y='0' Z='0'/><Color R='1' G='1' B='1' A='1'/></Light><Plan nb='0'/>" +
+                "<PlanDeath nb='2'><Pos X='0' Y='0' Z='40'/><PosDir X='0' Y='0' Z='41'/><Pos X='0' Y='0' Z='10'/><PosDir X='0' Y='0' Z='11'/></PlanDeath></Root>");
+            scene.Clear();
+            Assert.True(Level.LoadDataFromXml(scene, file, GameGravitron.GraphicsManager, null, null, null, null));
+            Assert.Equal(new[] { new Vector3(0, 40, 0), new Vector3(0, 10, 0) }, scene.Objects().OfType<CPlane>().Select(p => p.Pos));
         }
 
         [Fact]
@@ -82,6 +100,12 @@ namespace Gravitron.Tests
             Assert.Equal(InGameState.GameOver, scene.InGameState);
             Assert.Same(me, scene.GetWinner());
             Assert.False(scene.StillBonusAtom);
+            FieldInfo levelWin = typeof(AudioManager).GetField("_levelWin", BindingFlags.NonPublic | BindingFlags.Instance);
+            Cue winCue = (Cue)levelWin.GetValue(GameGravitron.AudioManager);
+            Assert.True(winCue.IsPlaying);
+            winCue.Stop(AudioStopOptions.AsAuthored); // the jingle has ended: GOAL stays, the jingle is not played again
+            game.Frames(2);
+            Assert.False(((Cue)levelWin.GetValue(GameGravitron.AudioManager)).IsPlaying);
             int total = me.Points + (int)scene.LevelGameTime.TotalSeconds;
             game.Press(Keys.Enter);
             Assert.Equal(total, game.TotalPoints);

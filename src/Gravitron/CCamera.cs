@@ -96,11 +96,11 @@ namespace Gravitron
                 linkedZoom += _valInc;
                 zsup += linkedZoom;
                 //we change the direction when we reach a limit
-                if ((zsup + linkedZoom) > 300)
+                if (zsup > 300)
                 {
                     _valInc = -1;
                 }
-                else if ((zsup + linkedZoom) < 0.0f)
+                else if (zsup < 0.0f)
                 {
                     _valInc = 1;
                 }

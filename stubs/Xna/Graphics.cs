@@ -168,6 +168,8 @@ namespace Microsoft.Xna.Framework.Graphics
         }
 
         public Texture2D GetTexture() { return _texture; }
+
+        public void Dispose() { _texture.Bitmap.Dispose(); }
     }
 
     public enum VertexElementFormat { Single, Vector2, Vector3 }

@@ -341,6 +341,7 @@ namespace Gravitron
             }
             if (InGameState == InGameState.GameOver)
             {
+                bool newWinner = _winner == null;
                 if (_winner == null) _winner = GetWinner();
                 Font.SetOption(CFont.DrawOption.XCenter, true);
                 Font.YRatio = 1.0f/3.0f;
@@ -357,7 +358,7 @@ namespace Gravitron
                 else
                 {
                     strWin = "GOAL";
-                    GameGravitron.AudioManager.PlayLevelWin();
+                    if (newWinner) GameGravitron.AudioManager.PlayLevelWin();
                 }
 
                 if (_winner != null)
@@ -503,7 +504,7 @@ namespace Gravitron
                         if (a != null && a.Owner != null && a.Owner._ownerPlayer.Dead)
                         {
                             _atomToRemove.Add(a);
-                            break;
+                            continue;
                         }
                         foreach (Player p in _players)
                         {

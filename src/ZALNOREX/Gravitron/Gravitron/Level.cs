@@ -305,7 +305,8 @@ namespace Gravitron
 
                 for (int i = 0; i < nbP; i++)
                 {
-                    reader.ReadToDescendant("Pos");
+                    if (i == 0) reader.ReadToDescendant("Pos");
+                    else reader.ReadToNextSibling("Pos");
                     reader.MoveToAttribute("X");
                     Vector3 posPlan;
                     posPlan.X = reader.ReadContentAsFloat();
@@ -347,7 +348,8 @@ namespace Gravitron
 
                 for (int i = 0; i < nbP; i++)
                 {
-                    reader.ReadToDescendant("Pos");
+                    if (i == 0) reader.ReadToDescendant("Pos");
+                    else reader.ReadToNextSibling("Pos");
                     reader.MoveToAttribute("X");
                     Vector3 posPlan;
                     posPlan.X = reader.ReadContentAsFloat();
@@ -458,6 +460,7 @@ namespace Gravitron
 
             // Close Read
             reader.Close();
+            fs.Close();
 
             return true;
             
