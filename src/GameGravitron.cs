@@ -916,9 +916,9 @@ namespace Gravitron
                     break;
             }
             font.SetOption(CFont.DrawOption.XCenter_Ratio, false);
-            font.Draw(font._font40,(int)_scrollX,GraphicsManager.PreferredBackBufferHeight - 40,_scrollText,Color.Black);
+            Vector2 scrollEnd = font.Draw(font._font40,(int)_scrollX,GraphicsManager.PreferredBackBufferHeight - 40,_scrollText,Color.Black);
             _scrollX--;
-            if (_scrollX < -font.Size(font._font40, _scrollText).X) _scrollX = _scrollXInit;
+            if (scrollEnd.X < 0) _scrollX = _scrollXInit;
             font.End();
             // draw help data
             if (MenuState == MenuType.Info)
