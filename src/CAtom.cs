@@ -14,7 +14,7 @@ namespace Gravitron
             : base(rsc)
         {
             _owner = owner;
-            _angle = (float)_owner.NextAtomAngle;
+            _angle = _owner.NextAtomAngle;
             _radius = _owner.NextAtomRadius;
             _oldpos = _pos = pos;
             _ltmNeedCompute = true;
@@ -68,7 +68,7 @@ namespace Gravitron
                 _owner = value;
                 if (_owner != null)
                 {
-                    _angle = (float)_owner.NextAtomAngle;
+                    _angle = _owner.NextAtomAngle;
                     _radius = _owner.NextAtomRadius;   
                 }
             }

@@ -56,7 +56,7 @@ namespace Gravitron
         public void SetData(int w, int h)
         {
             _screenWidth = w; _screenHeight = h;
-            _proj = Matrix.CreatePerspectiveFieldOfView(fov, (float)_screenWidth / (float)_screenHeight, nearClip, farClip);
+            _proj = Matrix.CreatePerspectiveFieldOfView(fov, (float)_screenWidth / _screenHeight, nearClip, farClip);
         }
 
         public void Init()

@@ -279,8 +279,8 @@ namespace Gravitron
 
         public Vector2 Draw(FontInfo fontRef, int x, int y, string digits, Microsoft.Xna.Framework.Graphics.Color color, Microsoft.Xna.Framework.Graphics.Color colorShadow, Vector2 decal)
         {
-            float xx = (float)x; ;
-            float yy = (float)y; ;
+            float xx = x;
+            float yy = y;
 
             Vector2 forceCenter = Vector2.Zero;
             if (ForceCenter())
@@ -314,7 +314,7 @@ namespace Gravitron
             for (int i = 0; i < digits.Length; i++)
             {
 
-                int index = (int)digits[i];
+                int index = digits[i];
 
                 if (index <= fontRef._asciiMax)
                 {
@@ -349,7 +349,7 @@ namespace Gravitron
 
             for (int i = 0; i < digits.Length; i++)
             {
-                int index = (int)digits[i];
+                int index = digits[i];
 
                 if (index <= fontRef._asciiMax)
                 {
@@ -396,19 +396,19 @@ namespace Gravitron
 
         public bool ForceCenter()
         {
-            if ((_drawOpt & DrawOption.XCenter) == (DrawOption)DrawOption.XCenter)
+            if ((_drawOpt & DrawOption.XCenter) == DrawOption.XCenter)
             {
                 return true;
             }
-            else if ((_drawOpt & DrawOption.YCenter) == (DrawOption)DrawOption.YCenter)
+            else if ((_drawOpt & DrawOption.YCenter) == DrawOption.YCenter)
             {
                 return true;
             }
-            else if ((_drawOpt & DrawOption.YCenter_Ratio) == (DrawOption)DrawOption.YCenter_Ratio)
+            else if ((_drawOpt & DrawOption.YCenter_Ratio) == DrawOption.YCenter_Ratio)
             {
                 return true;
             }
-            else if ((_drawOpt & DrawOption.XCenter_Ratio) == (DrawOption)DrawOption.XCenter_Ratio)
+            else if ((_drawOpt & DrawOption.XCenter_Ratio) == DrawOption.XCenter_Ratio)
             {
                 return true;
             }

@@ -818,8 +818,8 @@ namespace Gravitron
             font.SetOption(CFont.DrawOption.YCenter_Ratio, false);
             font.SetOption(CFont.DrawOption.XCenter_Ratio, true);
             font.XRatio = 0.25f;
-            int offset = (int)((float)(GraphicsManager.PreferredBackBufferHeight/4.0f));
-            offset += (int) 60;
+            int offset = (int)(GraphicsManager.PreferredBackBufferHeight/4.0f);
+            offset += 60;
             switch (MenuState)
             {
                 case MenuType.ExitNew:
@@ -864,7 +864,7 @@ namespace Gravitron
                     {
                         Level.Score score = Level._HiScore.DataScore.scores[i] as Level.Score;
                         font.XRatio = 0.25f;
-                        font.Draw(font._font60, (int)160, offsetHallOfFame, score.name, Color.Black);
+                        font.Draw(font._font60, 160, offsetHallOfFame, score.name, Color.Black);
                         font.XRatio = 0.625f;
                         font.Draw(font._font60,0, offsetHallOfFame, score.val.ToString(), Color.Black);
                         offsetHallOfFame += 60;
@@ -893,7 +893,7 @@ namespace Gravitron
                         {
                             font.SetOption(CFont.DrawOption.XCenter_Ratio, true);
                             font.XRatio = 0.25f;
-                            strSize = font.Draw(font._font60, (int)160, offsetHallOfFameEnter, _hiScoreCurrName, Color.Black);
+                            strSize = font.Draw(font._font60, 160, offsetHallOfFameEnter, _hiScoreCurrName, Color.Black);
                             // select next char
                             font.SetOption(CFont.DrawOption.XCenter_Ratio, false);
                             font.Draw(font._font60, (int)strSize.X, offsetHallOfFameEnter, _diffCharHOF[_indiceCharHOF].ToString(), Color.Red);
@@ -905,7 +905,7 @@ namespace Gravitron
                         {
                             font.SetOption(CFont.DrawOption.XCenter_Ratio, true);
                             font.XRatio = 0.25f;
-                            strSize = font.Draw(font._font60, (int)160, offsetHallOfFameEnter, score.name, Color.Black);
+                            strSize = font.Draw(font._font60, 160, offsetHallOfFameEnter, score.name, Color.Black);
                             font.XRatio = 0.625f;
                             font.Draw(font._font60, 0, offsetHallOfFameEnter, score.val.ToString(), Color.Black);
                         }
@@ -927,7 +927,7 @@ namespace Gravitron
                 pos.X = pos.Y = 0;
                 if (GraphicsManager.PreferredBackBufferWidth - 800 != 0)
                 {
-                    pos.X = (int)(GraphicsManager.PreferredBackBufferWidth - 800) / 2;
+                    pos.X = (GraphicsManager.PreferredBackBufferWidth - 800) / 2;
                 }
                 pos.Y = GraphicsManager.PreferredBackBufferHeight/8 + 90;
                 _batchBitmap.Begin();
