@@ -157,18 +157,16 @@ namespace Gravitron
 
         public  Cue PlayGraviton()
         {
-            Cue _gravitonJet;
-            _gravitonJet = SoundBank.GetCue("Graviton");
-            _gravitonJet.Play();
-            return _gravitonJet;
+            Cue gravitonJet = SoundBank.GetCue("Graviton");
+            gravitonJet.Play();
+            return gravitonJet;
         }
 
         public  Cue PlayHeartBeat()
         {
-            Cue _heartBeat;
-            _heartBeat = SoundBank.GetCue("Heartbeat");
-            _heartBeat.Play();
-            return _heartBeat;
+            Cue heartBeat = SoundBank.GetCue("Heartbeat");
+            heartBeat.Play();
+            return heartBeat;
         }
 
         public void Init()

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -193,9 +192,7 @@ namespace Gravitron
             bool attract = false;
             
             //test all players to see if they are in the mass area
-            ArrayList alPlayers=scene.Players();
-
-            foreach (Player p in alPlayers)
+            foreach (Player p in scene.Players())
             {
                 if (p.Dead) continue;
 

@@ -111,7 +111,6 @@ namespace Gravitron
             }
 
             //we move the cam with the keyboard, what permit to zoom of unzoom
-            KeyboardState ks = Keyboard.GetState();
             if (GameGravitron._currentKeyboardState.IsKeyDown(Keys.A) || GameGravitron._currentGamePadState.ThumbSticks.Right.Y>0)
             {
                 this.linkedZoom--;

@@ -628,8 +628,6 @@ namespace Gravitron
         /// <returns></returns>
         public override BoundingSphere GetBSphere()
         {
-            int iNbObjects = _objects.Count;
-           
             _bSphereObjects.Center = Vector3.Zero;
             _bSphereObjects.Radius = 1;
             bool first = false;

@@ -254,8 +254,7 @@ namespace Gravitron
         private void Init()
         {
             // remove motor sound
-            ArrayList players = myScene.Players();
-            foreach (Player p in players)
+            foreach (Player p in myScene.Players())
             {
                 p.GetGraviton.StopMotor();
             }
@@ -964,8 +963,7 @@ namespace Gravitron
                 myScene.ActivLight.ClearShadowMap();
             }
             // update player score
-            ArrayList players = myScene.Players();
-            foreach (Player p in players)
+            foreach (Player p in myScene.Players())
             {
                 p.UpdateScorePos();
             }

@@ -276,8 +276,7 @@ namespace Gravitron
                     }
                     else
                     {
-                        ArrayList _players = _ownerPlayer.Scene.Players();
-                        Player player = (Player)_players[0];
+                        Player player = (Player)_ownerPlayer.Scene.Players()[0];
                         distance = Vector3.Distance(_pos, player.GetGraviton.Pos);
                     }
 
@@ -320,8 +319,7 @@ namespace Gravitron
                     }
                     else
                     {
-                        ArrayList _players = _ownerPlayer.Scene.Players();
-                        Player player = (Player)_players[0];
+                        Player player = (Player)_ownerPlayer.Scene.Players()[0];
                         distance = Vector3.Distance(_pos, player.GetGraviton.Pos);
                     }
 

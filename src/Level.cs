@@ -35,10 +35,9 @@ namespace Gravitron
         {
             string strLibPath = "Media/LEVEL/";
             string[] Dirs = Directory.GetDirectories(strLibPath);
-            string nullstr = "";
             foreach (string strD in Dirs)
             {
-                levelList.Add(nullstr);
+                levelList.Add("");
             }
 
             foreach (string strD in Dirs)
@@ -500,9 +499,7 @@ namespace Gravitron
                 timeLvl += 180.0f;
             }
 
-            TimeSpan levelTime = new TimeSpan();
-            levelTime = TimeSpan.FromSeconds(timeLvl);
-            myScene.LevelGameTime = levelTime;
+            myScene.LevelGameTime = TimeSpan.FromSeconds(timeLvl);
 
 
             CHeightmap hMap = new CHeightmap(strLevelFolder + ("/hm.hm"), strLevelFolder + "\\hm");
@@ -516,24 +513,20 @@ namespace Gravitron
 	        player1.Scene = myScene;
             myScene.AddObject(player1);
             
-            Player player2 = null;
-            Player player3 = null;
-            Player player4 = null;
-
             Vector3 posStart2 = new Vector3(62, 3, 66);
-	        player2 = new Player( (PlayerIndex)menuData.Pad[1], 1,
+	        Player player2 = new Player( (PlayerIndex)menuData.Pad[1], 1,
                                     Color.Green, posStart2, 5.0f);
 	        player2.Scene = myScene;
             myScene.AddObject(player2);
 
             Vector3 posStart3 = new Vector3(66, 3, 62);
-	        player3 = new Player( (PlayerIndex)menuData.Pad[2], 2,
+	        Player player3 = new Player( (PlayerIndex)menuData.Pad[2], 2,
                                         Color.Blue, posStart3, 5.0f);
             myScene.AddObject(player3);
             player3.Scene = myScene;
 
             Vector3 posStart4 = new Vector3(66, 3, 66);
-	        player4 = new Player( (PlayerIndex)menuData.Pad[3], 3,
+	        Player player4 = new Player( (PlayerIndex)menuData.Pad[3], 3,
                                         Color.Purple, posStart4, 5.0f);
             myScene.AddObject(player4);
             player4.Scene = myScene;

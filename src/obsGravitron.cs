@@ -204,7 +204,6 @@ namespace Gravitron
             bool outDepthBuffer = gDevice.GraphicsDevice.RenderState.DepthBufferEnable;
             gDevice.GraphicsDevice.RenderState.DepthBufferEnable = false;
 
-            _matrixBSphere = Matrix.Identity;
             _matrixBSphere = Matrix.CreateScale(bSphere.Radius);
             _matrixBSphere.Translation = bSphere.Center;
 
@@ -329,11 +328,8 @@ namespace Gravitron
             Vector3 vel1projout = (vel1proj * mass1 + vel2proj * mass2 - (vel1proj-vel2proj) * mass2) / (mass1 + mass2);
             Vector3 vel2projout = (vel1proj * mass1 + vel2proj * mass2 - (vel2proj-vel1proj) * mass1) / (mass1 + mass2);
 
-            Vector3 vel1OrthoOut = vel1ortho;
-            Vector3 vel2OrthoOut = vel2ortho;
-
-            Vector3 vel1out = vel1projout + vel1OrthoOut;
-            Vector3 vel2out = vel2projout + vel2OrthoOut;
+            Vector3 vel1out = vel1projout + vel1ortho;
+            Vector3 vel2out = vel2projout + vel2ortho;
 
             obj3D1.Pos += vel1out;
             this.Pos += vel2out;
