@@ -275,7 +275,7 @@ namespace Gravitron
 	    protected float _angle;
         protected Vector3 _color;
 	    protected float _radius=3;
-        protected int _atomType=-2;
+        protected int _atomType=(int)AtomType.AtomGold;
 
         protected Texture2D _flareTexture;
         protected int _iSprite = -1;

@@ -512,7 +512,7 @@ namespace Gravitron
                             {
                                 // collision with an atom
                                 if (a == null) break; // in fact another graviton, nothing to do
-                                else if (a.Type == -2)//bonus atome
+                                else if (a.Type == (int)AtomType.AtomGold)//bonus atome
                                 {
                                     p.Points++;
                                     _atomToRemove.Add(a);
@@ -605,7 +605,7 @@ namespace Gravitron
                 {
                     o.Update(this, gameTime);
                     CAtom a = o as CAtom;
-                    if (a != null && a.Type == -2) _stillBonusAtom = true;
+                    if (a != null && a.Type == (int)AtomType.AtomGold) _stillBonusAtom = true;
                 }
                if (isThereDemoPlayer) _stillBonusAtom = true;
 

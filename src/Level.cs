@@ -441,7 +441,7 @@ namespace Gravitron
                         CAtom atom = new CAtom("Media\\Models\\sphereGoldLittle", posAtoms);
                         atom.ScaleF = 1.5f;
                         atom.Color = Color.Yellow.ToVector3();
-                        atom.SetType(-2, sca0);
+                        atom.SetType((int)AtomType.AtomGold, sca0);
                         myScene.AddObject(atom);
 
                         if (i + 1 < nbAtom)

@@ -15,7 +15,7 @@ namespace Gravitron.Tests
     {
         static void TakeAllGold(TestGame game, Player player)
         {
-            foreach (CAtom atom in game.Scene.Objects().OfType<CAtom>().Where(a => a.Type == -2).ToList())
+            foreach (CAtom atom in game.Scene.Objects().OfType<CAtom>().Where(a => a.Type == (int)AtomType.AtomGold).ToList())
                 atom.Pos = player.GetGraviton.Pos;
             game.Frames(2);
         }
@@ -51,7 +51,7 @@ namespace Gravitron.Tests
             Assert.Equal("BOWL", scene.LevelName);
             Assert.NotNull(scene.ActivLight);
             Assert.Equal(CamType.All_PLAYER, scene.ActivCam.Type);
-            Assert.Equal(20, scene.Objects().OfType<CAtom>().Count(a => a.Type == -2));
+            Assert.Equal(20, scene.Objects().OfType<CAtom>().Count(a => a.Type == (int)AtomType.AtomGold));
             Assert.Equal(60, scene.Objects().OfType<CAtom>().Count());
             game.Frames(60); // the default set-up runs
 
@@ -215,7 +215,7 @@ namespace Gravitron.Tests
         {
             TestScene scene = new TestScene(TestGame.Start());
             Player me = scene.AddPlayer(0, Center);
-            CAtom gold = scene.AddAtom(-2, Center), own = scene.AddAtom(0, Center), foreign = scene.AddAtom(1, Center);
+            CAtom gold = scene.AddAtom((int)AtomType.AtomGold, Center), own = scene.AddAtom(0, Center), foreign = scene.AddAtom(1, Center);
             scene.Load().Update(TestGame.Frame);
 
             Assert.Equal(1, me.Points);
@@ -235,7 +235,7 @@ namespace Gravitron.Tests
             Player me = scene.AddPlayer(0, Center);
             scene.AddPlayer(1, new Vector3(30, 12, 30));
             scene.AddAtom(0, Center);
-            scene.AddAtom(-2, new Vector3(200, 12, 200));
+            scene.AddAtom((int)AtomType.AtomGold, new Vector3(200, 12, 200));
             scene.Load();
             me.AccelerationDec = 0.95f;
             scene.Update(TestGame.Frame);
@@ -334,7 +334,7 @@ namespace Gravitron.Tests
             TestScene single = new TestScene(TestGame.Start());
             Player me = single.AddPlayer(0, Center);
             single.AddPlayer(1, new Vector3(30, 12, 30), ia: true);
-            single.AddAtom(-2, new Vector3(200, 12, 200));
+            single.AddAtom((int)AtomType.AtomGold, new Vector3(200, 12, 200));
             single.Load().Update(TestGame.Frame);
             Assert.Equal(InGameState.Game, single.InGameState);
             me.Dead = true;
@@ -344,7 +344,7 @@ namespace Gravitron.Tests
             TestScene multi = new TestScene(TestGame.Start(), multiPlayer: true);
             multi.AddPlayer(0, Center);
             multi.AddPlayer(1, new Vector3(30, 12, 30));
-            multi.AddAtom(-2, new Vector3(200, 12, 200));
+            multi.AddAtom((int)AtomType.AtomGold, new Vector3(200, 12, 200));
             multi.LevelGameTime = TimeSpan.Zero;
             multi.Load().Update(TestGame.Frame);
             Assert.Equal(InGameState.Game, multi.InGameState);
