@@ -376,16 +376,16 @@ namespace Gravitron
 
             if (!GameGravitron.Shader20)
             {
-                Vector3 colordiffness = new Vector3(_colorDiffuse.X, _colorDiffuse.Y, _colorDiffuse.Z);
+                Vector3 diffuseColor = new Vector3(_colorDiffuse.X, _colorDiffuse.Y, _colorDiffuse.Z);
                 // Set parameter to the effect
                 foreach (ModelMesh mesh in _model.Meshes)
                 {
                     foreach (BasicEffect effect in mesh.Effects)
                     {
 
-                        effect.AmbientLightColor = colordiffness;
-                        effect.DiffuseColor = colordiffness;
-                        effect.EmissiveColor = colordiffness;
+                        effect.AmbientLightColor = diffuseColor;
+                        effect.DiffuseColor = diffuseColor;
+                        effect.EmissiveColor = diffuseColor;
                         effect.EnableDefaultLighting();
                         effect.View = scene.ActivCam.View;
                         effect.Projection = scene.ActivCam.Projection;

@@ -504,10 +504,10 @@ namespace Gravitron
 
             if (_deathPlane == true)
             {
-                Graviton gpole = obj3D as Graviton;
-                if (gpole != null)
+                Graviton graviton = obj3D as Graviton;
+                if (graviton != null)
                 {
-                    gpole._ownerPlayer.Dead = true;
+                    graviton._ownerPlayer.Dead = true;
                     return true;
                 }
             }
