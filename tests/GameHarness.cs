@@ -79,7 +79,7 @@ namespace Gravitron.Tests
         public Player Player(int number) { return (Player)Scene.Players()[number]; }
     }
 
-    /// <summary>A scene of the game's own classes on a flat ground, for the rules the jobs rest on.</summary>
+    /// <summary>A scene of the game's own classes on a flat ground, for the game's rules.</summary>
     public class TestScene : CScene
     {
         public TestScene(GameGravitron game, bool multiPlayer = false) : base(game)
